@@ -1,0 +1,82 @@
+using System.Data;
+using System.IO;
+using System.Linq;
+using OraDumpReader.Engine;
+using Xunit;
+using static OraDumpReader.Engine.Tests.ExpTests;
+
+namespace OraDumpReader.Engine.Tests
+{
+    public class ExpdpTests
+    {
+        public const string Sample = "expdp_sample.dmp";
+
+        public static ExpdpTables Open(FileStream fs)
+        {
+            ExpdpTables t = null;
+            Captured(() => t = new ExpdpTables(fs));
+            return t;
+        }
+
+        public static string[] Rows(DataTable dt)
+        {
+            return dt.Rows.Cast<DataRow>().Select(r => string.Join(" | ", r.ItemArray)).ToArray();
+        }
+
+        [Fact]
+        public void HeaderReadsBigEndianFields()
+        {
+            ExpdpHeader h = new ExpdpHeader(File.ReadAllBytes(Sample));
+
+            Assert.Equal(1, h.Version);
+            Assert.Equal(0x1234ABCDu, h.Checksum);
+            Assert.Equal(42u, h.Pumpid);
+            Assert.Equal(74000u, h.Masterobjno);
+            Assert.Equal(1, h.Headerblock);
+            Assert.Equal(1u, h.FileNumber);
+            Assert.Equal(4096u, h.Blocksize);
+            Assert.Equal(873, h.Charsetid);
+            Assert.Equal(3u, h.Masterblockoffset);
+            Assert.Equal(12288ul, h.Mastertablesize);
+        }
+
+        [Fact]
+        public void TablesReadRecordsAndTheirXml()
+        {
+            using FileStream fs = File.OpenRead(Sample);
+            ExpdpTables t = Open(fs);
+
+            Assert.Equal(2, t.etms.Count);
+            ExpdpTableMetadata emp = t.etms[0];
+            Assert.Equal(4096 + emp.Relativetabledataoffset, emp.Tabledatafrom);
+            Assert.Equal(8192 + t.etms[1].Relativetabledataoffset, t.etms[1].Tabledatafrom);
+            Assert.Equal(873, emp.Metadatacharacterset);
+            Assert.Equal("EMP", emp.Tx.NAME);
+            Assert.Equal("SCOTT", emp.Tx.OWNER_NAME);
+            Assert.Equal("74001", emp.Tx.OBJ_NUM);
+            Assert.Equal(new[] { "ID", "NAME", "HIRED", "NOTE" }, emp.Tx.ColList.Select(c => c.NAME));
+            Assert.Equal(new[] { "NUMBER", "VARCHAR", "DATE", "CLOB" }, emp.Tx.ColList.Select(c => c.DATATYPE));
+            Assert.EndsWith("\ncreate table SCOTT.EMP(ID NUMBER,NAME VARCHAR(20),HIRED DATE,NOTE CLOB);", emp.Tx.ResultSQL);
+            Assert.Equal("create table SCOTT.DEPT(DEPTNO NUMBER,DNAME VARCHAR(14));", t.etms[1].Tx.ResultSQL.Split('\n')[1]);
+            Assert.Contains("Table data from " + emp.Tabledatafrom + " until " + (emp.Tabledatafrom + 57), Captured(emp.PrintMe));
+        }
+
+        [Fact]
+        public void UnloadDataReadsEveryRowKind()
+        {
+            using FileStream fs = File.OpenRead(Sample);
+            ExpdpTables t = Open(fs);
+            DataTable dt = null;
+
+            // A row with a length header, one without, and a long row last.
+            Captured(() => dt = t.UnloadData("EMP", 0));
+            Assert.Equal(new[] { "115 | ALICE | 15-JAN-2025 10:30:00 AD | hi", "-8 |  | 31-DEC-1999 23:59:59 AD | ", "1 | BOB |  | " }, Rows(dt));
+
+            Captured(() => dt = t.UnloadData("EMP", 2));
+            Assert.Equal(2, dt.Rows.Count);
+            Captured(() => dt = t.UnloadData("DEPT", -1));
+            Assert.Equal(new[] { "10 | ACCOUNTING", "20 | RESEARCH" }, Rows(dt));
+            Assert.Null(t.UnloadData("emp", 0));
+        }
+    }
+}
