@@ -250,7 +250,7 @@ namespace OraDumpReader.Engine
                 // 1252 is not a key in dict, so this branch is reached only by callers passing
                 // that literal id.
                 case 1252:
-                    return Encoding.GetEncoding("1252").GetString(value);
+                    return Encoding.GetEncoding("Windows-1252").GetString(value);
                 case 873:
                     return Encoding.UTF8.GetString(value);
                 default:

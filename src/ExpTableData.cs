@@ -43,8 +43,8 @@ namespace OraDumpReader.Engine
         {
             fs.Seek(em.datapos, SeekOrigin.Begin);
             StringBuilder rowstr;
-            // The final 2 bytes before dataend are left unread; they end the data.
-            while (fs.Position < em.dataend - 2)
+            // The final 3 bytes before dataend, FF FF 0A, are left unread; they end the data.
+            while (fs.Position < em.dataend - 3)
             {
                 rowstr = new StringBuilder();
                 foreach (ExpTableMetadata.Column col in em.ColList)
@@ -150,7 +150,7 @@ namespace OraDumpReader.Engine
             int rown = 0;
             StringBuilder rowstr;
 
-            while (fs.Position < em.dataend - 2)
+            while (fs.Position < em.dataend - 3)
             {
                 if (rowlimit > 0)
                 {

@@ -73,8 +73,7 @@ namespace OraDumpReader.Engine
             s1.Append("  datapos is " + datapos.ToString());
             s1.Append("  dataend is " + dataend.ToString() + "\n");
 
-            // ColList stays null for a CREATE with no matching INSERT, so it is checked here;
-            // PrintMe below does not check and would throw in that case.
+            // ColList stays null for a CREATE with no matching INSERT, so it is checked here.
             if (ColList != null)
             {
                 s1.AppendLine(bindpos.ToString() + ": BIND information for " + ColList.Count.ToString() + " columns");
@@ -111,6 +110,7 @@ namespace OraDumpReader.Engine
             s1.Append("  insertpos is " + insertpos.ToString());
             s1.Append("  datapos is " + datapos.ToString());
             s1.Append("  dataend is " + dataend.ToString() + "\n");
+            if (ColList == null) { Console.WriteLine(s1.ToString()); return; }
 
             s1.AppendLine(bindpos.ToString() + ": BIND information for " + ColList.Count.ToString() + " columns");
 

@@ -300,8 +300,7 @@ namespace OraDumpReader.Engine
         
         /// <summary>
         /// Reads rows from datafrom up to datautil, stopping after rowlimit rows. A rowlimit of 0
-        /// or less never matches the counter, so every row is read. Returns null when collist is
-        /// null.
+        /// or less reads every row. Returns null when collist is null.
         /// </summary>
         public static DataTable ParseData(FileStream fs, long datafrom, long datautil, List<ColListItem> collist, int rowlimit)
         {
@@ -324,7 +323,7 @@ namespace OraDumpReader.Engine
             byte[] rowheader = new byte[4];
             while (fs.Position < datautil)
             {
-                if (rowcount == rowlimit) { break; }
+                if (rowlimit > 0 && rowcount == rowlimit) { break; }
                 fs.Read(rowheader, 0, rowheader.Length);
 
                 if (DetectRowHeaderType(rowheader) == RowType.REGULARWITHLENGTH)
@@ -398,8 +397,6 @@ namespace OraDumpReader.Engine
                     Console.WriteLine("rowheader :" + BitConverter.ToString(rowheader).Substring(0, 5));
                     Console.WriteLine("a long row is " + BitConverter.ToString(rowbody));
                     Resultrow = ParseLongRowBody(rowbody, collist, dt);
-                    // With no further marker, this row runs to datautil and nothing follows it.
-                    if (nextrowpos == 0) { break; }
                 }
                 if (Resultrow != null)
                 {
