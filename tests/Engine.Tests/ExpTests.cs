@@ -24,6 +24,11 @@ namespace OraDumpReader.Engine.Tests
             return sw.ToString();
         }
 
+        public static string[] Rows(DataTable dt)
+        {
+            return dt.Rows.Cast<DataRow>().Select(r => string.Join(" | ", r.ItemArray)).ToArray();
+        }
+
         public static ExpTables Open(FileStream fs)
         {
             ExpTables t = null;
@@ -118,7 +123,7 @@ namespace OraDumpReader.Engine.Tests
             Captured(() => dt = t.UnloadData("\"EMP\"", 0));
             Assert.Equal(new[] { "ID", "NAME", "HIRED" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(new[] { "115 | ALICE | 15-JAN-2025 10:30:00 AD", "-8 |  | 31-DEC-1999 23:59:59 AD", "1 | Zoë | " },
-                dt.Rows.Cast<DataRow>().Select(r => string.Join(" | ", r.ItemArray)));
+                Rows(dt));
             Assert.Equal(DBNull.Value, dt.Rows[1]["NAME"]);
 
             Captured(() => dt = t.UnloadData("\"EMP\"", 2));

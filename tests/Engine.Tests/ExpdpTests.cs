@@ -18,11 +18,6 @@ namespace OraDumpReader.Engine.Tests
             return t;
         }
 
-        public static string[] Rows(DataTable dt)
-        {
-            return dt.Rows.Cast<DataRow>().Select(r => string.Join(" | ", r.ItemArray)).ToArray();
-        }
-
         [Fact]
         public void HeaderReadsBigEndianFields()
         {
