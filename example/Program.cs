@@ -35,7 +35,7 @@ else
     dt = tables.UnloadData(table, rowlimit);
 }
 
-if (dt == null) { Console.WriteLine("no table named " + table); return 1; }
+if (dt == null) { Console.WriteLine("no rows for " + table); return 1; }
 Console.WriteLine("ROWS OF " + table + ":");
 foreach (DataRow row in dt.Rows)
 {

@@ -10,8 +10,19 @@ namespace MyBitConverter
     {
         public static readonly EndianBitConverter BigEndian = new EndianBitConverter();
 
-        public ushort ToUInt16(byte[] value, int startIndex) => BinaryPrimitives.ReadUInt16BigEndian(value.AsSpan(startIndex));
-        public uint ToUInt32(byte[] value, int startIndex) => BinaryPrimitives.ReadUInt32BigEndian(value.AsSpan(startIndex));
-        public ulong ToUInt64(byte[] value, int startIndex) => BinaryPrimitives.ReadUInt64BigEndian(value.AsSpan(startIndex));
+        public ushort ToUInt16(byte[] value, int startIndex)
+        {
+            return BinaryPrimitives.ReadUInt16BigEndian(value.AsSpan(startIndex));
+        }
+
+        public uint ToUInt32(byte[] value, int startIndex)
+        {
+            return BinaryPrimitives.ReadUInt32BigEndian(value.AsSpan(startIndex));
+        }
+
+        public ulong ToUInt64(byte[] value, int startIndex)
+        {
+            return BinaryPrimitives.ReadUInt64BigEndian(value.AsSpan(startIndex));
+        }
     }
 }
