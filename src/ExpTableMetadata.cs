@@ -99,36 +99,7 @@ namespace OraDumpReader.Engine
         }
         public void PrintMe()
         {
-
-            StringBuilder s1 = new StringBuilder();
-
-
-            s1.AppendLine(CreateTableSQL + ";");
-            s1.AppendLine(InsertTableSQL + ";");
-            s1.Append("TableName is " + TableName);
-            s1.Append("  createpos is " + createpos.ToString());
-            s1.Append("  insertpos is " + insertpos.ToString());
-            s1.Append("  datapos is " + datapos.ToString());
-            s1.Append("  dataend is " + dataend.ToString() + "\n");
-            if (ColList == null) { Console.WriteLine(s1.ToString()); return; }
-
-            s1.AppendLine(bindpos.ToString() + ": BIND information for " + ColList.Count.ToString() + " columns");
-
-            for (int i = 0; i < ColList.Count; i++)
-            {
-
-                if (ColList[i].datatype == 1)
-                    s1.AppendLine("col[" + i.ToString() + "] type " + ColList[i].datatype.ToString() + " max length " +
-                      ColList[i].length.ToString() + " cset " + ColList[i].character_set_id.ToString());
-
-                else
-                    s1.AppendLine("col[" + i.ToString() + "] type " + ColList[i].datatype.ToString() + " max length " +
-                      ColList[i].length.ToString());
-            }
-
-
-            Console.WriteLine(s1.ToString());
-
+            Console.WriteLine(toString());
         }
 
 
