@@ -90,9 +90,9 @@ namespace OraDumpReader.Engine
 
 
 
-                    if (coltype == "VARCHAR")
+                    if (coltype == "VARCHAR" || coltype == "CHAR")
                     {
-                        rowstr.Append(Encoding.ASCII.GetString(buffer));
+                        rowstr.Append(Encoding.GetEncoding(Characterset.GetEncodingName(col.character_set_id)).GetString(buffer));
                         rowstr.Append(",");
                     }
                     if (coltype == "NUMBER")
@@ -118,7 +118,7 @@ namespace OraDumpReader.Engine
                     if (coltype == "LONG")
                     {
                         rowstr.Append("LONG--");
-                        rowstr.Append(Encoding.ASCII.GetString(buffer));
+                        rowstr.Append(Encoding.GetEncoding(Characterset.GetEncodingName(col.character_set_id)).GetString(buffer));
                         rowstr.Append(",");
                     }
 

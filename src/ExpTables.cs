@@ -90,11 +90,11 @@ namespace OraDumpReader.Engine
 
                     {
 
-                        // If several INSERTs share the name, the last one wins, since each match
-                        // overwrites the fields.
+                        // Pairs with the first INSERT of that name after the CREATE, so tables of
+                        // the same name in different schemas each keep their own.
                         foreach (var y in TTM)
                         {
-                            if (y.StatementType == "INSERT" && y.TableName == em1.TableName)
+                            if (y.StatementType == "INSERT" && y.TableName == em1.TableName && y.pos > em1.createpos)
                             {
                                 em1.InsertTableSQL = y.Statement;
                                 em1.insertpos = y.pos;
@@ -149,6 +149,7 @@ namespace OraDumpReader.Engine
                                 // Leaves the stream positioned past the end marker; callers that
                                 // read rows must seek again.
                                 em1.dataend = FindNextFFFF0A(fs, em1.datapos);
+                                break;
 
 
 
@@ -260,9 +261,8 @@ namespace OraDumpReader.Engine
         }
 
         /// <summary>
-        /// Returns the position just after the first FF FF 0A at or after offset, or -1. The three
-        /// reads are short-circuited, so a mismatch consumes one to three bytes; a run such as FF
-        /// FF FF 0A is therefore missed.
+        /// Returns the position just after the first FF FF 0A at or after offset, or -1. After a
+        /// mismatch the search goes on from the byte after the one it began at.
         /// </summary>
         public static long FindNextFFFF0A(FileStream fs, long offset)
 
@@ -274,10 +274,12 @@ namespace OraDumpReader.Engine
 
             while (fs.Position < fslength - 3)
             {
+                long start = fs.Position;
                 if (fs.ReadByte() == 255 && fs.ReadByte() == 255 && fs.ReadByte() == 10)
                 {
                     return fs.Position;
                 }
+                fs.Seek(start + 1, SeekOrigin.Begin);
 
 
             }

@@ -92,7 +92,7 @@ namespace OraDumpReader.Engine
             while(fs.Position < datautil)
             {
                 byte[] rowheader = new byte[2];
-                fs.Read(rowheader, 0, rowheader.Length);
+                if (fs.Read(rowheader, 0, rowheader.Length) < rowheader.Length) { break; }
                 if (rowheader[0] == 8)
                 {
                     if (rowheader[1] == 2 || rowheader[1] == 1 || rowheader[1] == 4)
@@ -141,9 +141,9 @@ namespace OraDumpReader.Engine
 
                 Console.WriteLine("pos " + longrowbody[pos-1] + " " + longrowbody[pos]);
 
-                // A zero length byte is taken as a no-length prefix. One further byte is skipped
-                // and the column index does not advance.
-                if (longrowbody[pos-1] == 0x00) { pos ++; continue; }//NOLENGTH前缀
+                // A one-byte length of zero is taken as a no-length prefix. One further byte is
+                // skipped and the column index does not advance.
+                if (collength == 0) { pos ++; continue; }//NOLENGTH前缀
                 // A 04 01 pair is skipped in the same way without consuming a column.
                 if(longrowbody[pos-1] == 0x04 && longrowbody[pos] == 0x01) { pos ++; continue; }
 
@@ -166,8 +166,8 @@ namespace OraDumpReader.Engine
 
         /// <summary>
         /// Parses a row whose total length came from its header. Any per-column failure, such as a
-        /// length running past the buffer, is swallowed and that column is left empty. pos is not
-        /// advanced in that case, so the following columns may misparse.
+        /// length running past the buffer, ends the row, so that column and the following ones are
+        /// left empty.
         /// </summary>
         public static DataRow ParseRegularRowBody(byte[] rowbody, int ColCount, List<ColListItem> collist, DataTable dt)
         {
@@ -201,7 +201,7 @@ namespace OraDumpReader.Engine
                 }
                 catch (Exception)
                 {
-                    continue;
+                    break;
                 }
             }
             return ResultRow;
@@ -324,7 +324,7 @@ namespace OraDumpReader.Engine
             while (fs.Position < datautil)
             {
                 if (rowlimit > 0 && rowcount == rowlimit) { break; }
-                fs.Read(rowheader, 0, rowheader.Length);
+                if (fs.Read(rowheader, 0, rowheader.Length) == 0) { break; }
 
                 if (DetectRowHeaderType(rowheader) == RowType.REGULARWITHLENGTH)
                 {
@@ -353,7 +353,7 @@ namespace OraDumpReader.Engine
                     // bytes. The column-count byte [1] is read from the header copy.
                     fs.Seek(-2, SeekOrigin.Current);
 
-                    fs.Read(rowbody, 0, rowbody.Length);
+                    int windowread = fs.Read(rowbody, 0, rowbody.Length);
                     Resultrowwithpos = ParseRegularRowBody1(rowbody, rowheader[1], collist, dt);
                     Resultrow = Resultrowwithpos.row;
                     if (Resultrow == null)
@@ -361,9 +361,9 @@ namespace OraDumpReader.Engine
                         logger.Error("error in process row");
                         break;
                     }
-                    // Rewinds the unread part of the 8 KiB window, so the stream sits exactly
+                    // Rewinds the unparsed part of what the window read, so the stream sits exactly
                     // after the parsed row.
-                    fs.Seek(Resultrowwithpos.pos - 8 * 1024, SeekOrigin.Current);
+                    fs.Seek(Resultrowwithpos.pos - windowread, SeekOrigin.Current);
                 }
 
                 if (DetectRowHeaderType(rowheader) == RowType.LONG)

@@ -36,7 +36,7 @@ namespace OraDumpReader.Engine
             long count = 0;
             while ((numBytes = fs.Read(block, 0, block.Length))>3)
             {
-                for (int k = 0; k < numBytes-2; k++)
+                for (int k = 0; k < numBytes-3; k++)
                 {
                     try
                     {

@@ -29,6 +29,15 @@ namespace OraDumpReader.Engine.Tests
             return dt.Rows.Cast<DataRow>().Select(r => string.Join(" | ", r.ItemArray)).ToArray();
         }
 
+        public static string TempDump(params object[] parts)
+        {
+            string path = Path.GetTempFileName();
+            MemoryStream m = new MemoryStream();
+            foreach (object p in parts) { m.Write(p as byte[] ?? Encoding.ASCII.GetBytes((string)p)); }
+            File.WriteAllBytes(path, m.ToArray());
+            return path;
+        }
+
         public static ExpTables Open(FileStream fs)
         {
             ExpTables t = null;
@@ -84,6 +93,18 @@ namespace OraDumpReader.Engine.Tests
             string printed = Captured(t.PrintMe);
             Assert.Contains("BIND information for 3 columns", printed);
             Assert.Contains("BODY col[1] type 112 cset 873", printed);
+
+            // A full export where two schemas each hold a table "T": each CREATE keeps its own INSERT.
+            using FileStream two = File.OpenRead(TempDump(
+                "\nCONNECT A\nCREATE TABLE \"T\" (\"N\" NUMBER)\nINSERT INTO \"T\" (\"N\") VALUES (:1)\n",
+                new byte[] { 1, 0, 2, 0, 22, 0, 0, 0, 0, 0, 2, 0, 0xC1, 0x02, 0, 0, 0xFF, 0xFF, 0x0A },
+                "CONNECT B\nCREATE TABLE \"T\" (\"N\" NUMBER, \"M\" NUMBER)\nINSERT INTO \"T\" (\"N\", \"M\") VALUES (:1, :2)\n",
+                new byte[] { 2, 0, 2, 0, 22, 0, 2, 0, 22, 0, 0, 0, 0, 0, 2, 0, 0xC1, 0x03, 0xFE, 0xFF, 0, 0, 0xFF, 0xFF, 0x0A }, "EXIT\n"));
+            t = Open(two);
+            Assert.Equal(new[] { 1, 2 }, t.TMS.Select(x => x.ColList.Count));
+            DataTable dt = null;
+            Captured(() => dt = t.UnloadData("\"T\"", 0));
+            Assert.Equal(new[] { "1" }, Rows(dt));
         }
 
         [Fact]
@@ -104,12 +125,18 @@ namespace OraDumpReader.Engine.Tests
             using FileStream fs = File.OpenRead(Sample);
             ExpTables t = Open(fs);
 
-            // Drops the per-column debug lines; text columns are printed as ASCII here.
+            // Drops the per-column debug lines.
             string[] lines = Captured(t.PrintData).Split(Environment.NewLine)
-                .Where(l => !l.Contains("System.Byte[]") && !l.StartsWith("1,Zo")).ToArray();
+                .Where(l => !l.Contains("System.Byte[]")).ToArray();
 
-            Assert.Equal(new[] { "\"EMP\" TABLE DATA: ", "115,ALICE,15-JAN-2025 10:30:00 AD,", "-8,NULL,31-DEC-1999 23:59:59 AD,",
+            Assert.Equal(new[] { "\"EMP\" TABLE DATA: ", "115,ALICE,15-JAN-2025 10:30:00 AD,", "-8,NULL,31-DEC-1999 23:59:59 AD,", "1,Zoë,NULL,",
                 "\"DOCS\" TABLE DATA: ", "LOB DATA: hello", "1,CLOB,", "LOB DATA: world", "2,CLOB,", "\"NOTES\" TABLE DATA: ", "" }, lines);
+
+            // A CHAR column is printed in its place, as VARCHAR is.
+            using FileStream chars = File.OpenRead(TempDump(
+                "\nCREATE TABLE \"C\" (\"K\" CHAR(2), \"N\" NUMBER)\nINSERT INTO \"C\" (\"K\", \"N\") VALUES (:1, :2)\n",
+                new byte[] { 2, 0, 96, 0, 2, 0, 0x69, 0x03, 1, 0, 2, 0, 22, 0, 0, 0, 0, 0, 2, 0, 0x41, 0x42, 2, 0, 0xC1, 0x02, 0, 0, 0xFF, 0xFF, 0x0A }, "EXIT\n"));
+            Assert.Contains("AB,1,", Captured(Open(chars).PrintData).Split(Environment.NewLine));
         }
 
         [Fact]
@@ -138,17 +165,10 @@ namespace OraDumpReader.Engine.Tests
         public void LongLengthColumnIsRead()
         {
             // A LONG column whose value comes with FA FF and a 4-byte length, then a NULL row.
-            string path = Path.GetTempFileName();
-            MemoryStream m = new MemoryStream();
-            m.Write(Encoding.ASCII.GetBytes("\nCREATE TABLE \"T\" (\"L\" LONG)\nINSERT INTO \"T\" (\"L\") VALUES (:1)\n"));
-            m.Write(new byte[] { 1, 0, 8, 0, 0, 0x80, 0, 0, 0, 0 });
-            m.Write(new byte[] { 0xFA, 0xFF, 3, 0, 0, 0 });
-            m.Write(Encoding.ASCII.GetBytes("abc"));
-            m.Write(new byte[] { 0, 0, 0xFE, 0xFF, 0, 0, 0xFF, 0xFF, 0x0A });
-            m.Write(Encoding.ASCII.GetBytes("EXIT\n"));
-            File.WriteAllBytes(path, m.ToArray());
-
-            using FileStream fs = File.OpenRead(path);
+            using FileStream fs = File.OpenRead(TempDump(
+                "\nCREATE TABLE \"T\" (\"L\" LONG)\nINSERT INTO \"T\" (\"L\") VALUES (:1)\n",
+                new byte[] { 1, 0, 8, 0, 0, 0x80, 0, 0, 0, 0 }, new byte[] { 0xFA, 0xFF, 3, 0, 0, 0 }, "abc",
+                new byte[] { 0, 0, 0xFE, 0xFF, 0, 0, 0xFF, 0xFF, 0x0A }, "EXIT\n"));
             DataTable dt = null;
             Captured(() => dt = Open(fs).UnloadData("\"T\"", 0));
 

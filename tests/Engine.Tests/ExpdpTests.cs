@@ -1,6 +1,9 @@
+using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
 using OraDumpReader.Engine;
 using Xunit;
 using static OraDumpReader.Engine.Tests.ExpTests;
@@ -57,7 +60,7 @@ namespace OraDumpReader.Engine.Tests
         }
 
         [Fact]
-        public void UnloadDataReadsEveryRowKind()
+        public async Task UnloadDataReadsEveryRowKind()
         {
             using FileStream fs = File.OpenRead(Sample);
             ExpdpTables t = Open(fs);
@@ -66,6 +69,24 @@ namespace OraDumpReader.Engine.Tests
             // A row with a length header, one without, and a long row last.
             Captured(() => dt = t.UnloadData("EMP", 0));
             Assert.Equal(new[] { "115 | ALICE | 15-JAN-2025 10:30:00 AD | hi", "-8 |  | 31-DEC-1999 23:59:59 AD | ", "1 | BOB |  | " }, Rows(dt));
+
+            // A long row whose CLOB has a two-byte length of 256 (FE 01 00).
+            byte[] body = new byte[] { 0, 0, 2, 0xC1, 0x02, 0xFF, 0xFF, 0xFE, 1, 0 }
+                .Concat(Encoding.BigEndianUnicode.GetBytes(new string('x', 128))).ToArray();
+            DataRow longrow = null;
+            Captured(() => longrow = ExpdpTableData.ParseLongRowBody(body, t.etms[0].Tx.ColList, dt));
+            Assert.Equal(new object[] { "1", DBNull.Value, DBNull.Value, new string('x', 128) }, longrow.ItemArray);
+
+            // A dump cut short inside EMP's last (long) row gives the rows up to the cut.
+            string cut = TempDump(File.ReadAllBytes(Sample)[..(int)(t.etms[0].Tabledatauntil - 3)]);
+            Task<DataTable> read = Task.Run(() =>
+            {
+                using FileStream cs = File.OpenRead(cut);
+                DataTable d = null;
+                Captured(() => d = Open(cs).UnloadData("EMP", 10));
+                return d;
+            });
+            Assert.Equal(Rows(dt), Rows(await read.WaitAsync(TimeSpan.FromSeconds(10))));
 
             Captured(() => dt = t.UnloadData("EMP", 2));
             Assert.Equal(2, dt.Rows.Count);
