@@ -92,7 +92,7 @@ namespace OraDumpReader.Engine
 
                     if (coltype == "VARCHAR" || coltype == "CHAR")
                     {
-                        rowstr.Append(Encoding.GetEncoding(Characterset.GetEncodingName(col.character_set_id)).GetString(buffer));
+                        rowstr.Append(Characterset.GetValue(buffer, col.character_set_id));
                         rowstr.Append(",");
                     }
                     if (coltype == "NUMBER")
@@ -118,7 +118,7 @@ namespace OraDumpReader.Engine
                     if (coltype == "LONG")
                     {
                         rowstr.Append("LONG--");
-                        rowstr.Append(Encoding.GetEncoding(Characterset.GetEncodingName(col.character_set_id)).GetString(buffer));
+                        rowstr.Append(Characterset.GetValue(buffer, col.character_set_id));
                         rowstr.Append(",");
                     }
 
