@@ -66,7 +66,7 @@ namespace OraDumpReader.Engine
                         if (bytesteam1 == 0xfa)
                         {
                             fs.Read(bytesteam3, 0, bytesteam3.Length);
-                            collen = (long)BitConverter.ToUInt32(bytesteam3, 0);
+                            collen = BitConverter.ToUInt32(bytesteam3, 0);
                         }
 
                         if (bytesteam1 == 0xfe)//NULL
@@ -176,7 +176,7 @@ namespace OraDumpReader.Engine
                         if (bytesteam1 == 0xfa)
                         {
                             fs.Read(bytesteam3, 0, bytesteam3.Length);
-                            collen = (long)BitConverter.ToUInt32(bytesteam3, 0);
+                            collen = BitConverter.ToUInt32(bytesteam3, 0);
                         }
 
                         // A NULL column leaves its cell as DBNull.

@@ -45,7 +45,7 @@ namespace OraDumpReader.Engine
         /// </summary>
         public ExpdpHeader(byte[] pageHeader)
         {
-            this.Version = (ushort)ebcd.ToUInt16(pageHeader, 0);
+            this.Version = ebcd.ToUInt16(pageHeader, 0);
             this.Checksum = ebcd.ToUInt32(pageHeader, 2);
             this.Pumpid = ebcd.ToUInt32(pageHeader, 6);
             this.Masterobjno = ebcd.ToUInt32(pageHeader, 10);
