@@ -52,24 +52,24 @@ namespace OraDumpReader.Engine
 
                     if (fs.Position >= em.dataend - 2)
                         break;
-                    int bytesteam1 = fs.ReadByte();
-                    int bytesteam2 = fs.ReadByte();
-                    byte[] bytesteam3 = new byte[4];
+                    int lowbyte = fs.ReadByte();
+                    int highbyte = fs.ReadByte();
+                    byte[] longlenbytes = new byte[4];
                     byte[] buffer;
                     long collen = 0;
                     String coltype = SqlType.ResolveColTypetoString(col.datatype);
 
                     // A high byte of 0xFF marks a special prefix: FA FF is followed by a 4-byte
                     // length, and FE FF means NULL with no data bytes.
-                    if (bytesteam2 == 0xff)
+                    if (highbyte == 0xff)
                     {
-                        if (bytesteam1 == 0xfa)
+                        if (lowbyte == 0xfa)
                         {
-                            fs.Read(bytesteam3, 0, bytesteam3.Length);
-                            collen = BitConverter.ToUInt32(bytesteam3, 0);
+                            fs.Read(longlenbytes, 0, longlenbytes.Length);
+                            collen = BitConverter.ToUInt32(longlenbytes, 0);
                         }
 
-                        if (bytesteam1 == 0xfe)//NULL
+                        if (lowbyte == 0xfe)//NULL
                         {
                             collen = 0;
                             rowstr.Append("NULL,");
@@ -79,7 +79,7 @@ namespace OraDumpReader.Engine
                     else
                     {
                         // Plain 2-byte length. For example, bytes 05 00 give 5 data bytes.
-                        collen = bytesteam2 * 256 + bytesteam1;
+                        collen = highbyte * 256 + lowbyte;
                     }
                     // Clamps a length that runs past the end of the file, so the buffer never
                     // exceeds what is left.
@@ -164,23 +164,23 @@ namespace OraDumpReader.Engine
                     // partial row is still added.
                     if (fs.Position >= em.dataend - 2)
                         break;
-                    int bytesteam1 = fs.ReadByte();
-                    int bytesteam2 = fs.ReadByte();
-                    byte[] bytesteam3 = new byte[4];
+                    int lowbyte = fs.ReadByte();
+                    int highbyte = fs.ReadByte();
+                    byte[] longlenbytes = new byte[4];
                     byte[] buffer;
                     long collen = 0;
                     String coltype = SqlType.ResolveColTypetoString(col.datatype);
 
-                    if (bytesteam2 == 0xff)
+                    if (highbyte == 0xff)
                     {
-                        if (bytesteam1 == 0xfa)
+                        if (lowbyte == 0xfa)
                         {
-                            fs.Read(bytesteam3, 0, bytesteam3.Length);
-                            collen = BitConverter.ToUInt32(bytesteam3, 0);
+                            fs.Read(longlenbytes, 0, longlenbytes.Length);
+                            collen = BitConverter.ToUInt32(longlenbytes, 0);
                         }
 
                         // A NULL column leaves its cell as DBNull.
-                        if (bytesteam1 == 0xfe)//NULL
+                        if (lowbyte == 0xfe)//NULL
                         {
                             collen = 0;
                             rowstr.Append("NULL,");
@@ -189,7 +189,7 @@ namespace OraDumpReader.Engine
                     }
                     else
                     {
-                        collen = bytesteam2 * 256 + bytesteam1;
+                        collen = highbyte * 256 + lowbyte;
                     }
                     if (collen > fs.Length - fs.Position) { collen = Math.Max(0, fs.Length - fs.Position); }
                     buffer = new byte[collen];
