@@ -83,13 +83,13 @@ namespace OraDumpReader.Engine
 
         /// <summary>
         /// Scans forward two bytes at a time for the next long-row marker and returns its offset,
-        /// or 0 when none lies before datautil. The scan moves in steps of two, so a marker
+        /// or 0 when none lies before datauntil. The scan moves in steps of two, so a marker
         /// starting at an odd offset is not seen. A return of 0 cannot be told apart from a marker
         /// at file offset 0.
         /// </summary>
-        public static long Findnextrowheader(FileStream fs, long datautil)
+        public static long Findnextrowheader(FileStream fs, long datauntil)
         {
-            while(fs.Position < datautil)
+            while(fs.Position < datauntil)
             {
                 byte[] rowheader = new byte[2];
                 if (fs.Read(rowheader, 0, rowheader.Length) < rowheader.Length) { break; }
@@ -299,10 +299,10 @@ namespace OraDumpReader.Engine
         }
         
         /// <summary>
-        /// Reads rows from datafrom up to datautil, stopping after rowlimit rows. A rowlimit of 0
+        /// Reads rows from datafrom up to datauntil, stopping after rowlimit rows. A rowlimit of 0
         /// or less reads every row. Returns null when collist is null.
         /// </summary>
-        public static DataTable ParseData(FileStream fs, long datafrom, long datautil, List<ColListItem> collist, int rowlimit)
+        public static DataTable ParseData(FileStream fs, long datafrom, long datauntil, List<ColListItem> collist, int rowlimit)
         {
             DataTable dt = new DataTable();
             if (collist == null) { return null; }
@@ -321,7 +321,7 @@ namespace OraDumpReader.Engine
 
             fs.Seek(datafrom, SeekOrigin.Begin);
             byte[] rowheader = new byte[4];
-            while (fs.Position < datautil)
+            while (fs.Position < datauntil)
             {
                 if (rowlimit > 0 && rowcount == rowlimit) { break; }
                 if (fs.Read(rowheader, 0, rowheader.Length) == 0) { break; }
@@ -369,15 +369,15 @@ namespace OraDumpReader.Engine
                 if (DetectRowHeaderType(rowheader) == RowType.LONG)
                 {
                     // The row starts at the two-byte long marker. Its end is the next marker, or
-                    // datautil when there is none.
+                    // datauntil when there is none.
                     long currentfilepos = fs.Position - 2;
-                    long nextrowpos = Findnextrowheader(fs, datautil);
+                    long nextrowpos = Findnextrowheader(fs, datauntil);
                     fs.Seek(currentfilepos, SeekOrigin.Begin);
 
                     long rowbodylength;
                     if (nextrowpos == 0)
                     {
-                        rowbodylength = datautil - currentfilepos;
+                        rowbodylength = datauntil - currentfilepos;
                     }
                     else
                     {
