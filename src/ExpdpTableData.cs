@@ -143,7 +143,7 @@ namespace OraDumpReader.Engine
 
                 // A one-byte length of zero is taken as a no-length prefix. One further byte is
                 // skipped and the column index does not advance.
-                if (collength == 0) { pos ++; continue; }//NOLENGTH前缀
+                if (collength == 0) { pos ++; continue; }//NOLENGTH prefix
                 // A 04 01 pair is skipped in the same way without consuming a column.
                 if(longrowbody[pos-1] == 0x04 && longrowbody[pos] == 0x01) { pos ++; continue; }
 
