@@ -105,7 +105,7 @@ namespace OraDumpReader.Engine
                                 long bpos = em1.insertpos + em1.InsertTableSQL.Length + 1;
                                 em1.bindpos = bpos;
 
-                                List<ExpTableMetadata.Column> l2 = new List<ExpTableMetadata.Column>();
+                                List<ExpTableMetadata.Column> l2;
                                 em1.ColList = new List<ExpTableMetadata.Column>();
                                 em1.LobColList = new List<ExpTableMetadata.Column>();
 
@@ -336,9 +336,7 @@ namespace OraDumpReader.Engine
 
                     fs.Read(datax, 0, datax.Length);
 
-                    String s2 = "LOB OR COMPLEX COLUMN NAME: " + Encoding.ASCII.GetString(datax);
-
-                    Console.WriteLine(s2);
+                    Console.WriteLine("LOB OR COMPLEX COLUMN NAME: " + Encoding.ASCII.GetString(datax));
 
 
                 }

@@ -67,8 +67,7 @@ namespace OraDumpReader.Engine
             this.etms = new List<ExpdpTableMetadata>();
             foreach (long pos in GetPatternPositions3(fs))
             {
-                ExpdpTableMetadata ee = new ExpdpTableMetadata(fs, pos);
-                etms.Add(ee);
+                etms.Add(new ExpdpTableMetadata(fs, pos));
             }
             Console.WriteLine(etms);
         }
