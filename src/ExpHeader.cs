@@ -68,15 +68,15 @@ namespace OraDumpReader.Engine
             // Table name and table user are skipped over by their lengths and not stored.
             int lentblname = databuffer[rpos + 1] * 256 + databuffer[rpos];rpos += 2 + lentblname;
             int lentabuser = databuffer[rpos + 1] * 256 + databuffer[rpos];rpos += 2 + lentabuser;
-            int lentabexptype = databuffer[rpos + 1] * 256 + databuffer[rpos];rpos += 2;
-            Exptimezone = System.Text.Encoding.ASCII.GetString(databuffer, rpos, lentabexptype); rpos += lentabexptype;
+            int lentimezone = databuffer[rpos + 1] * 256 + databuffer[rpos];rpos += 2;
+            Exptimezone = System.Text.Encoding.ASCII.GetString(databuffer, rpos, lentimezone); rpos += lentimezone;
             rpos += 2;
-            int lenstr5 = databuffer[rpos + 1] * 256 + databuffer[rpos]; rpos += 2;
-            NLS_LENGTH_SEMANTICS = System.Text.Encoding.ASCII.GetString(databuffer, rpos, lenstr5); rpos += lenstr5;
+            int lennlssemantics = databuffer[rpos + 1] * 256 + databuffer[rpos]; rpos += 2;
+            NLS_LENGTH_SEMANTICS = System.Text.Encoding.ASCII.GetString(databuffer, rpos, lennlssemantics); rpos += lennlssemantics;
             // Skips a length-prefixed string plus 3 further bytes before the PL/SQL flag.
-            int lenstr6 = databuffer[rpos + 1] * 256 + databuffer[rpos]; rpos = rpos + 2 + lenstr6 + 3;
-            int lenstr7 = databuffer[rpos + 1] * 256 + databuffer[rpos]; rpos += 2;
-            Plsql_compile_flag = System.Text.Encoding.ASCII.GetString(databuffer, rpos, lenstr7); rpos += lenstr7;
+            int lenskipped = databuffer[rpos + 1] * 256 + databuffer[rpos]; rpos = rpos + 2 + lenskipped + 3;
+            int lenplsqlflag = databuffer[rpos + 1] * 256 + databuffer[rpos]; rpos += 2;
+            Plsql_compile_flag = System.Text.Encoding.ASCII.GetString(databuffer, rpos, lenplsqlflag); rpos += lenplsqlflag;
 
             //print the create table , create index sql
             while (rpos < databuffer.Length - 1)
