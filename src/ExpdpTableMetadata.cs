@@ -61,20 +61,20 @@ namespace OraDumpReader.Engine
         /// </summary>
         public void parseExpdpTableMetadata(FileStream fs, long baseoffset)
         {
-            byte[] pageHeader = new byte[4096];
+            byte[] recordHeader = new byte[4096];
             fs.Seek(baseoffset, SeekOrigin.Begin);
             // The fixed fields end at byte 53, so a read longer than 64 bytes always covers them.
             // A shorter read leaves every property at its default.
-            if (fs.Read(pageHeader, 0, pageHeader.Length) > 64)
+            if (fs.Read(recordHeader, 0, recordHeader.Length) > 64)
             {
-                this.Version = pageHeader[4];
-                this.Flags = pageHeader[5];
-                this.Metadatalength = (long)ebcd.ToUInt64(pageHeader, 6);
-                this.Relativemetadataoffset = (long)ebcd.ToUInt64(pageHeader, 14);
-                this.Tabledatalength = (long)ebcd.ToUInt64(pageHeader, 22);
-                this.Relativetabledataoffset = (long)ebcd.ToUInt64(pageHeader, 30);
-                this.Granulelength = (long)ebcd.ToUInt64(pageHeader, 38);
-                this.Relativegranuleoffset = (long)ebcd.ToUInt64(pageHeader, 46);
+                this.Version = recordHeader[4];
+                this.Flags = recordHeader[5];
+                this.Metadatalength = (long)ebcd.ToUInt64(recordHeader, 6);
+                this.Relativemetadataoffset = (long)ebcd.ToUInt64(recordHeader, 14);
+                this.Tabledatalength = (long)ebcd.ToUInt64(recordHeader, 22);
+                this.Relativetabledataoffset = (long)ebcd.ToUInt64(recordHeader, 30);
+                this.Granulelength = (long)ebcd.ToUInt64(recordHeader, 38);
+                this.Relativegranuleoffset = (long)ebcd.ToUInt64(recordHeader, 46);
 
                 // For example, baseoffset 8192 with relative data offset 512 and length 1000 gives
                 // a data range of 8704 up to 9704.
